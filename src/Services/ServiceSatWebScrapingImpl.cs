@@ -1000,7 +1000,7 @@ return Array.from(filas,fila => {
 
         private async Task verificarPagina(string selector)
         {
-            IElementHandle element = await pagina.Locator(selector).SetVisibility(VisibilityOption.Visible).SetWaitForEnabled(true).SetTimeout(Settings.Default.tiempoEspera).WaitHandleAsync();
+            IJSHandle element = await pagina.Locator(selector).SetVisibility(VisibilityOption.Visible).SetWaitForEnabled(true).SetTimeout(Settings.Default.tiempoEspera).WaitHandleAsync();
             if (element == null)
             {
                 throw new ExcepcionSat("No se ha cargado la pagina del SAT correctamente");

@@ -162,11 +162,9 @@ namespace ModuloDescargas.Utils
             string msg = "";
             string operacionDetenidaMsg = "Importación {0} \nTiempo transcurrido: {1}\n";
             string procesadosMsg = "Se detectaron {0} archivos\n";
-            // Labels look swapped: yaExistian is printed as "actualizados" and actualizacion as
-            // "importados previamente".
             string nuevosMsg = "Comprobantes nuevos: {0}\n";
-            string ya_existianMsg = "Comprobantes actualizados: {0}\n";
-            string actualizados = "Comprobantes importados previamente: {0}\n";
+            string ya_existianMsg = "Comprobantes importados previamente: {0}\n";
+            string actualizados = "Comprobantes actualizados: {0}\n";
             string conErrorMsg = "No se procesaron correctamente: {0}\n";
 
 

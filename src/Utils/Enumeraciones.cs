@@ -1,0 +1,6 @@
+namespace ModuloDescargas.Utils
+{
+    static class Enumeraciones
+    {
+    }
+}
