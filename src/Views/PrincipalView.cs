@@ -300,9 +300,8 @@ namespace ModuloDescargas.Views
                     // session in the question above.
                     this.preguntarSalir = false;
                     this.Close();
-                    base.Dispose();
-                    // The server configuration dialog opens only after this window has been closed
-                    // and disposed.
+                    // The server configuration dialog opens only after this window has been closed;
+                    // disposing it here, inside its own modal loop, left that loop running under Mono.
                     var cpsview = new ConfiguracionServidorView();
                     cpsview.ShowDialog();
                 }

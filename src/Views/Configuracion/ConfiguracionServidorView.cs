@@ -37,7 +37,7 @@ namespace ModuloDescargas.Views.Configuracion
         {
             try
             {
-                Enabled = false;
+                btnguardar.Enabled = false;
                 Settings.Default.Host = txthost.Text;
                 Settings.Default.Puerto = txtpuerto.Text;
                 Settings.Default.Https = chkhttps.Checked;
@@ -57,7 +57,7 @@ namespace ModuloDescargas.Views.Configuracion
             }
             finally
             {
-                Enabled = true;
+                btnguardar.Enabled = true;
             }
         }
 
