@@ -64,10 +64,8 @@ namespace ModuloDescargas.Services
             }
             catch(Exception ex)
             {
-                string errmsg = "Verificación del servidor";
+                string errmsg = "Verificación del servidor: ";
                 await LogMD.AgregarMsg(errmsg, ex.StackTrace,GetType().Name); ;
-                // The message is joined without a separator, so the prefix and the inner message
-                // run together.
                 throw new ExcepcionComunicacion(errmsg + ex.Message, ex);
             }
         }

@@ -113,9 +113,7 @@ namespace ModuloDescargas.Services
                     {
                         Directory.CreateDirectory(carpetaSat);
                     }
-                    // The hh format is a 12-hour clock with no AM/PM marker, so morning and
-                    // evening captures can produce the same name.
-                    string nameFile = "Captura " + DateTime.Now.ToString("dd-MM-yyyy hhmmss") + ".jpg";
+                    string nameFile = "Captura " + DateTime.Now.ToString("dd-MM-yyyy HHmmss") + ".jpg";
                     await pagina.ScreenshotAsync(carpetaSat + Datos.separador + nameFile, screenshotOptions);
                     await LogMD.AgregarMsg(nameFile, "", "Log SAT activo");
                 }

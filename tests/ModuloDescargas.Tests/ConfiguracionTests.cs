@@ -51,7 +51,8 @@ namespace ModuloDescargas.Tests
         public async Task VerificarServidor_PuertoCerrado_ReintentaConElOtroProtocoloYFalla()
         {
             Settings.Default.Puerto = ServidorFixture.PuertoLibre().ToString();
-            await Assert.ThrowsAsync<ExcepcionComunicacion>(() => new ConfiguracionServidorController().VerificarServidor());
+            var ex = await Assert.ThrowsAsync<ExcepcionComunicacion>(() => new ConfiguracionServidorController().VerificarServidor());
+            Assert.StartsWith("Verificación del servidor: ", ex.Resumen);
             Assert.True(Settings.Default.Https);
             fixture.ApuntarAlServidor();
         }
