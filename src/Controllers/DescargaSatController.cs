@@ -50,11 +50,14 @@ namespace ModuloDescargas.Controllers
             try
             {
                 await serviceSat.CerrarSesion();
-                await serviceSat.DetenerNavegador();
             }
             catch (Exception ex)
             {
                 System.Console.WriteLine("Error al salir de las descargas: ." + ex);
+            }
+            finally
+            {
+                await serviceSat.DetenerNavegador();
             }
         }
 

@@ -31,11 +31,12 @@ namespace ModuloDescargas.Controllers
                 return await Task.Run(() =>
                 {
                     // busqueda de archivos en carpeta seleccionada
-                    return Directory.EnumerateFiles(path, "*.*", SearchOption.AllDirectories).Where(s => s.EndsWith(".xml")).ToList();
+                    return Directory.EnumerateFiles(path, "*.*", SearchOption.AllDirectories).Where(s => s.EndsWith(".xml", StringComparison.OrdinalIgnoreCase)).ToList();
                 });
             }
             catch (Exception)
             {
+                throw;
             }
             return new List<string>();
         }

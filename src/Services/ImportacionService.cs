@@ -144,18 +144,17 @@ namespace ModuloDescargas.Services
                 }
                 MdCompCargaDto nuevo = new MdCompCargaDto();
                 FileInfo fileInfo = new FileInfo(file);
-                // The name is stored without ".xml". Any occurrence of that text in the name is
-                // removed, not only the extension.
-                nuevo.nombreArchivo = fileInfo.Name.Replace(".xml", "");
+                // The name is stored without its extension, whatever its case.
+                nuevo.nombreArchivo = Path.GetFileNameWithoutExtension(fileInfo.Name);
                 nuevo.descargaSat = descargaImportacion;
                 // The XML bytes are required, so a missing or unreadable file throws here and ends
                 // the whole import. The PDF next to it is optional.
                 nuevo.xml = File.ReadAllBytes(file);
-                // The PDF is looked up by swapping ".xml" for ".pdf" in the full path. For
-                // example, C:\a\F1.xml pairs with C:\a\F1.pdf.
-                if (File.Exists(file.Replace(".xml", ".pdf")))
+                // The PDF is looked up by changing the extension to ".pdf". For example,
+                // C:\a\F1.xml and C:\a\F1.XML pair with C:\a\F1.pdf.
+                if (File.Exists(Path.ChangeExtension(file, ".pdf")))
                 {
-                    nuevo.pdf = File.ReadAllBytes(file.Replace(".xml", ".pdf"));
+                    nuevo.pdf = File.ReadAllBytes(Path.ChangeExtension(file, ".pdf"));
                 }
                 comprobantes.Add(nuevo);
                 // numImportar must be positive for batching to happen. Every batch carries the
@@ -252,6 +251,10 @@ namespace ModuloDescargas.Services
             try
             {
                 respuesta = await service.VerificarComprobantes(info);
+                if (respuesta == null)
+                {
+                    throw new Exception("Ocurrió un problema al recibir la respuesta del servidor");
+                }
             }
             catch (Exception e)
             {

@@ -370,15 +370,15 @@ namespace ModuloDescargas.Services
                 var fInicial = filtro.FechaInicial;
                 var fFinal = filtro.FechaFinal;
 
-                // The date text box is written directly through script, using the current
-                // culture's short date pattern ("d"). Hour, minute and second are chosen
+                // The date text box is written directly through script, always day first
+                // (dd/MM/yyyy) whatever the machine's culture. Hour, minute and second are chosen
                 // separately as option values with no leading zero, for example 9 rather than 09.
-                await pagina.EvaluateExpressionAsync("document.getElementById('ctl00_MainContent_CldFechaInicial2_Calendario_text').value = \"" + fInicial.ToString("d") + "\"");
+                await pagina.EvaluateExpressionAsync("document.getElementById('ctl00_MainContent_CldFechaInicial2_Calendario_text').value = \"" + fInicial.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "\"");
                 await pagina.SelectAsync("select[id=ctl00_MainContent_CldFechaInicial2_DdlHora]", fInicial.Hour.ToString());
                 await pagina.SelectAsync("select[id=ctl00_MainContent_CldFechaInicial2_DdlMinuto]", fInicial.Minute.ToString());
                 await pagina.SelectAsync("select[id=ctl00_MainContent_CldFechaInicial2_DdlSegundo]", fInicial.Second.ToString());
 
-                await pagina.EvaluateExpressionAsync("document.getElementById('ctl00_MainContent_CldFechaFinal2_Calendario_text').value = \"" + fFinal.ToString("d") + "\"");
+                await pagina.EvaluateExpressionAsync("document.getElementById('ctl00_MainContent_CldFechaFinal2_Calendario_text').value = \"" + fFinal.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "\"");
                 await pagina.SelectAsync("select[id=ctl00_MainContent_CldFechaFinal2_DdlHora]", fFinal.Hour.ToString());
                 await pagina.SelectAsync("select[id=ctl00_MainContent_CldFechaFinal2_DdlMinuto]", fFinal.Minute.ToString());
                 await pagina.SelectAsync("select[id=ctl00_MainContent_CldFechaFinal2_DdlSegundo]", fFinal.Second.ToString());
@@ -561,9 +561,11 @@ namespace ModuloDescargas.Services
             Task waitSinResultadosTask = pagina.Locator("div[id=ctl00_MainContent_PnlNoResultados]").SetVisibility(VisibilityOption.Visible).SetTimeout(Settings.Default.tiempoEspera).WaitAsync();
             Task waitValidacionTask = pagina.Locator("div[id=ctl00_MainContent_ValidationSummary1]").SetVisibility(VisibilityOption.Visible).SetTimeout(Settings.Default.tiempoEspera).WaitAsync();
             // The search ends in one of three panels: results, no results, or a validation
-            // summary. Whichever becomes visible first decides the branch. The two losing waits
-            // keep running until their own timeout; they are not awaited.
+            // summary. Whichever becomes visible first decides the branch; if the first to end
+            // failed (none appeared in time), its error is raised. The two losing waits keep
+            // running until their own timeout; they are not awaited.
             var task = await Task.WhenAny(new[] { waitResultadosTask, waitSinResultadosTask, waitValidacionTask });
+            await task;
 
             if (task == waitValidacionTask)
             {
@@ -625,6 +627,7 @@ return Array.from(filas,fila => {
             {
                 string msgerr = e.StackTrace.ToString();
                 await LogMD.AgregarMsg(msgerr);
+                throw;
             }
             stopwatch.Stop();
             await LogMD.AgregarMsg($"Lectura de resultados terminada: {Utils.Utils.calcularTiempoTranscurrido(stopwatch)}");
@@ -680,8 +683,8 @@ return Array.from(filas,fila => {
                     comp.nombreReceptor = infoSat[5 + numEspaciosIgnorados];
                     string fechaEmision = infoSat[6 + numEspaciosIgnorados];
                     // Portal dates are parsed with the en-US culture regardless of the machine's
-                    // culture. A malformed date throws here, the catch below ends parsing, and
-                    // only the rows added so far are returned.
+                    // culture. A malformed date throws here, and the catch below logs it and
+                    // fails the search.
                     comp.fechaEmision = DateTime.Parse(fechaEmision, new CultureInfo("en-US", true));
                     string fechaCertificacion = infoSat[7 + numEspaciosIgnorados];
                     comp.fechaCertificacion = DateTime.Parse(fechaCertificacion, new CultureInfo("en-US", true));
@@ -719,6 +722,7 @@ return Array.from(filas,fila => {
             {
                 await LogMD.AgregarMsg("Problema procesar informacion consultada -> " + e.StackTrace);
                 await LogMD.AgregarMsg("Problema procesar informacion consultada -> " + e.StackTrace.ToString());
+                throw;
             }
             stopwatch.Stop();
             await LogMD.AgregarMsg($"Procesando resultados terminada: {Utils.Utils.calcularTiempoTranscurrido(stopwatch)}");
@@ -879,7 +883,7 @@ return Array.from(filas,fila => {
         /// Downloads each invoice XML into pathCarpeta as &lt;folio&gt;.xml using a separate tab,
         /// so the search page stays intact. A file that already exists counts as downloaded and is
         /// not fetched again. Failures are recorded on the invoice and the loop moves on.
-        /// Cancellation is checked once per invoice and returns without closing the download tab.
+        /// Cancellation is checked once per invoice and ends the loop, closing the download tab.
         /// </summary>
         public async Task DescargarComprobantes(List<Comprobante> comprobantes, string pathCarpeta, BarraProgreso barraProgreso, CancellationToken cancellationToken)
         {
@@ -896,7 +900,7 @@ return Array.from(filas,fila => {
                 barraProgreso.actualizarEstado(i, "Descargando: " + comprobantes[i].folioFiscal);
                 if (cancellationToken.IsCancellationRequested)
                 {
-                    return;
+                    break;
                 }
                 if (File.Exists(pathXml))
                 {
@@ -989,8 +993,9 @@ return Array.from(filas,fila => {
             }
             await paginaDescarga.WaitForNetworkIdleAsync(new WaitForNetworkIdleOptions { Timeout = Settings.Default.tiempoEspera });
             // Chromium writes partial downloads as .crdownload files. This polls every 50 ms until
-            // none remain in the download folder tree, with no upper time limit.
-            while (File.Exists(pathCarpeta + Datos.separador + fileName + ".crdownload") || Directory.GetFiles(downloadPath, "*.crdownload", SearchOption.AllDirectories).Length != 0)
+            // none remain in the download folder tree, for at most tiempoEspera.
+            Stopwatch espera = Stopwatch.StartNew();
+            while ((File.Exists(pathCarpeta + Datos.separador + fileName + ".crdownload") || Directory.GetFiles(downloadPath, "*.crdownload", SearchOption.AllDirectories).Length != 0) && espera.ElapsedMilliseconds < Settings.Default.tiempoEspera)
             {
                 await Task.Delay(50);
             }

@@ -93,8 +93,7 @@ namespace ModuloDescargas.Views
             try
             {
                 System.Array carpetas = (string[])e.Data.GetData(DataFormats.FileDrop, false);
-                // Only the first dropped item is used. The box shows the path only after listing
-                // it succeeds, so a failed drop leaves the previous path shown.
+                // Only the first dropped item is used.
                 await RevisarContenidoRuta(((string[])carpetas)[0]);
                 txtrutacomprobantes.Text = ((string[])carpetas)[0];
             }
@@ -197,7 +196,7 @@ namespace ModuloDescargas.Views
 
         async Task RevisarContenidoRuta(string path)
         {
-            txtrutacomprobantes.Text = folderBrowserDialogseleccion.SelectedPath;
+            txtrutacomprobantes.Text = path;
             labelinfocarpeta.Text = "Revisando contenido...";
             // Import stays disabled while listing. It is re-enabled only when at least one file is
             // found, so an empty folder leaves it off and shows "Archivos encontrados: 0".

@@ -205,21 +205,21 @@ namespace ModuloDescargas.Views
         private async Task actualizarListaDeEmpresas()
         {
             this.listagrupos = await this.controller.ObtenerGrupos();
-            this.llenarListadoGrupos();
             // After reloading groups no company is selected, so the company list is emptied and
-            // actions disabled until a new choice is made.
+            // actions disabled until a new choice is made, even when no group came back.
             this.comboBoxEmpresas.Items.Clear();
             this.HabilitarAcciones(false);
+            this.llenarListadoGrupos();
         }
 
         private void llenarListadoGrupos()
         {
+            this.comboBoxGrupos.Items.Clear();
             // An empty group list is reported as an expected condition, so the caller shows a
             // notice instead of closing the window.
             if (this.listagrupos.Any() != true)
                 throw new ExcepcionEsperada("No hay empresas registradas en Documentos Digitales");
 
-            this.comboBoxGrupos.Items.Clear();
             this.comboBoxGrupos.Items.AddRange(this.listagrupos.ToArray());
         }
 

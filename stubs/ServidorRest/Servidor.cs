@@ -19,6 +19,8 @@ namespace ServidorRest
         private readonly JObject datos;
         // Per company, each stored UUID with its estado (true = vigente).
         private readonly Dictionary<int, Dictionary<string, bool>> comprobantes = new Dictionary<int, Dictionary<string, bool>>();
+        // Each imported UUID with the PDF (base64) that came with it, or null.
+        public readonly Dictionary<string, string> pdfs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private HttpListener listener;
 
         public Servidor(string pathDatos = null)
@@ -128,7 +130,7 @@ namespace ServidorRest
             return comprobantes[idEmpresa];
         }
 
-        private static object Cargar(Dictionary<string, bool> guardados, JToken nuevo)
+        private object Cargar(Dictionary<string, bool> guardados, JToken nuevo)
         {
             string nombreArchivo = (string)nuevo["nombreArchivo"];
             string uuid = null;
@@ -150,6 +152,7 @@ namespace ServidorRest
                 return new { uuid, completado = true, nuevo = false, msg = "Importado previamente" };
             }
             guardados[uuid] = true;
+            pdfs[uuid] = (string)nuevo["pdf"];
             return new { uuid, completado = true, nuevo = true, msg = "Importado" };
         }
 

@@ -46,8 +46,13 @@ namespace ModuloDescargas.Tests
         public Task IniciarSesion(string rfc, string pass, string captcha) => throw new NotImplementedException();
         public Task NavegaraEmitidosRecibidos(bool emitidosRecibidos) => throw new NotImplementedException();
         public Task SeleccionarTipoBusqueda(bool fechaFolio) => throw new NotImplementedException();
-        public Task CerrarSesion() => throw new NotImplementedException();
-        public Task DetenerNavegador() => throw new NotImplementedException();
+        public bool NavegadorDetenido;
+        public Task CerrarSesion() => throw new TimeoutException("La sesión del SAT expiró");
+        public Task DetenerNavegador()
+        {
+            NavegadorDetenido = true;
+            return Task.CompletedTask;
+        }
         public Task<List<string>> ObtenerAnios() => throw new NotImplementedException();
         public Task<List<string>> ObtenerMeses() => throw new NotImplementedException();
         public Task<List<string>> ObtenerDias(int mes, int anio) => throw new NotImplementedException();
@@ -166,6 +171,13 @@ namespace ModuloDescargas.Tests
 
             Assert.Equal(1, resumen.nuevos);
             Assert.Equal(1, resumen.yaExistian);
+        }
+
+        [Fact]
+        public async Task Salir_CerrarSesionFalla_DetieneElNavegador()
+        {
+            await controller.Salir();
+            Assert.True(sat.NavegadorDetenido);
         }
 
         [Fact]

@@ -66,6 +66,22 @@ namespace ModuloDescargas.Tests
         }
 
         [Fact]
+        public async Task ImportarArchivosAsync_ExtensionEnMayusculas_SeImportaSinTomarElXmlComoPdf()
+        {
+            string carpeta = ServidorFixture.CarpetaTemporal();
+            string uuid = Guid.NewGuid().ToString().ToUpper();
+            File.WriteAllText(Path.Combine(carpeta, "F1.XML"), ServidorFixture.Cfdi(uuid));
+            File.WriteAllText(Path.Combine(carpeta, "ROTO.XML"), "<cfdi:Comprobante");
+            var controller = new ImportacionMasivaController(empresa, barra);
+
+            Resumen resumen = await controller.ImportarArchivosAsync(await controller.ObtnerPathArchivos(carpeta), carpeta, CancellationToken.None);
+
+            Assert.Equal(1, resumen.nuevos);
+            Assert.Null(fixture.servidor.pdfs[uuid]);
+            Assert.Contains("No se importo: ROTO El XML", File.ReadAllText(resumen.pathResumen));
+        }
+
+        [Fact]
         public async Task ImportarArchivosAsync_Cancelada_SeMarcaDetenida()
         {
             string carpeta = ServidorFixture.CarpetaTemporal();

@@ -16,7 +16,7 @@ namespace ModuloDescargas.Tests
     /// </summary>
     public class ServidorFixture : IDisposable
     {
-        private readonly Servidor servidor = new Servidor();
+        public readonly Servidor servidor = new Servidor();
         public readonly string Puerto = PuertoLibre().ToString();
 
         public ServidorFixture()

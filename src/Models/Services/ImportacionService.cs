@@ -183,20 +183,18 @@ namespace ModuloDescargas.Models.Services
                 }
                 MdCompCargaDto comprobante = new MdCompCargaDto();
                 FileInfo f = new FileInfo(path);
-                // Replace removes every ".xml" in the name, not just the extension, and is
-                // case-sensitive, so "A.XML" keeps its extension.
-                comprobante.nombreArchivo = f.Name.Replace(".xml", "");
+                // The name is stored without its extension, whatever its case.
+                comprobante.nombreArchivo = Path.GetFileNameWithoutExtension(f.Name);
                 comprobante.descargaSat = descargaImportacion;
                 // Files are read synchronously on the calling thread; a missing or locked file
                 // throws here and ends the whole import, unlike server errors, which are turned
                 // into per-item results.
                 comprobante.xml = File.ReadAllBytes(path);
-                // The PDF is found by swapping ".xml" for ".pdf" in the full path, so the PDF must
-                // sit beside the XML with the same lowercase-based name; with no match the pdf
-                // field stays unset.
-                if (File.Exists(path.Replace(".xml", ".pdf")))
+                // The PDF is found by changing the extension to ".pdf", so the PDF must sit
+                // beside the XML with the same name; with no match the pdf field stays unset.
+                if (File.Exists(Path.ChangeExtension(path, ".pdf")))
                 {
-                    comprobante.pdf = File.ReadAllBytes(path.Replace(".xml", ".pdf"));
+                    comprobante.pdf = File.ReadAllBytes(Path.ChangeExtension(path, ".pdf"));
                 }
                 comprobantes.Add(comprobante);
 
@@ -279,7 +277,7 @@ namespace ModuloDescargas.Models.Services
         }
 
         /// <summary>
-        /// A null deserialized body is returned as is, and Verificar then reads its comprobantes.
+        /// A null deserialized body is treated as a failure, so every uuid still gets a status.
         /// </summary>
         private async Task<MdVerificaResDto> EnviarSolicitudVerificar(MdVerificaDto info)
         {
@@ -287,7 +285,10 @@ namespace ModuloDescargas.Models.Services
             try
             {
                 procesados = await this.service.VerificarComprobantes(info);
-                
+                if (procesados == null)
+                {
+                    throw new Exception("Ocurrió un problema al recibir la respuesta del servidor");
+                }
             }
             catch (Exception excepcion)
             {

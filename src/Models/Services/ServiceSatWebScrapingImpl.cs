@@ -442,15 +442,15 @@ namespace ModuloDescargas.Models.Services
 
                 await verificarPagina("input#ctl00_MainContent_RdoFechas");
 
-                // The date is written straight into the text box, formatted with the machine's
-                // short date pattern ("d"). The hour, minute and second lists take their values
-                // without leading zeros, for example "7", not "07".
-                await pagina.EvaluateExpressionAsync("document.getElementById('ctl00_MainContent_CldFechaInicial2_Calendario_text').value = \"" + filtro.FechaInicial.ToString("d") + "\"");
+                // The date is written straight into the text box, always day first (dd/MM/yyyy)
+                // whatever the machine's culture. The hour, minute and second lists take their
+                // values without leading zeros, for example "7", not "07".
+                await pagina.EvaluateExpressionAsync("document.getElementById('ctl00_MainContent_CldFechaInicial2_Calendario_text').value = \"" + filtro.FechaInicial.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "\"");
                 await pagina.SelectAsync("select[id=ctl00_MainContent_CldFechaInicial2_DdlHora]", filtro.FechaInicial.Hour.ToString());
                 await pagina.SelectAsync("select[id=ctl00_MainContent_CldFechaInicial2_DdlMinuto]", filtro.FechaInicial.Minute.ToString());
                 await pagina.SelectAsync("select[id=ctl00_MainContent_CldFechaInicial2_DdlSegundo]", filtro.FechaInicial.Second.ToString());
 
-                await pagina.EvaluateExpressionAsync("document.getElementById('ctl00_MainContent_CldFechaFinal2_Calendario_text').value = \"" + filtro.FechaFinal.ToString("d") + "\"");
+                await pagina.EvaluateExpressionAsync("document.getElementById('ctl00_MainContent_CldFechaFinal2_Calendario_text').value = \"" + filtro.FechaFinal.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "\"");
                 await pagina.SelectAsync("select[id=ctl00_MainContent_CldFechaFinal2_DdlHora]", filtro.FechaFinal.Hour.ToString());
                 await pagina.SelectAsync("select[id=ctl00_MainContent_CldFechaFinal2_DdlMinuto]", filtro.FechaFinal.Minute.ToString());
                 await pagina.SelectAsync("select[id=ctl00_MainContent_CldFechaFinal2_DdlSegundo]", filtro.FechaFinal.Second.ToString());
@@ -651,9 +651,8 @@ namespace ModuloDescargas.Models.Services
         }
 
         /// <summary>
-        /// Reads the results table and maps each row to a Comprobante. Rows that fail to parse stop
-        /// the mapping, but the rows already added are still returned. If the limit panel is shown,
-        /// limite and msg are set.
+        /// Reads the results table and maps each row to a Comprobante. A row that fails to parse
+        /// fails the whole search. If the limit panel is shown, limite and msg are set.
         /// </summary>
         private async Task<ResultadoBusqueda> ExtraerDatosTable(bool emitidosRecibidos)
         {
@@ -708,14 +707,15 @@ return Array.from(filas,fila => {
     return infoComprobante;
 });
 })()";
-                // If the script fails, the error is only logged and the list stays empty, so the
-                // method returns a result with no comprobantes.
+                // If the script fails, the error is logged and raised, so the search fails
+                // instead of looking like one with no comprobantes.
                 listaComprobantesSAT = await pagina.EvaluateExpressionAsync<List<String[]>>(rcomprobantes);
 
             }
             catch (Exception ex)
             {
                 await LogMD.AgregarMsg(ex.StackTrace.ToString(), "", "");
+                throw;
             }
             tiempo.Stop();
 
@@ -778,8 +778,7 @@ return Array.from(filas,fila => {
 
                     String fechaemision = infoSat[6 + numEspaciosIgnorados];
                     // The portal's dates are parsed with en-US rules no matter what the machine
-                    // culture is. Text that does not parse throws, which ends processing of the
-                    // remaining rows.
+                    // culture is. Text that does not parse throws, which fails the search.
                     comp.fechaEmision = DateTime.Parse(fechaemision, new System.Globalization.CultureInfo("en-US", true));
 
                     String certificacion = infoSat[7 + numEspaciosIgnorados];
@@ -831,6 +830,7 @@ return Array.from(filas,fila => {
             {
                 await LogMD.AgregarMsg("Problema procesar informacion consultada -> " + ex.StackTrace, "", "");
                 await LogMD.AgregarMsg("Problema procesar informacion consultada -> " + ex.StackTrace.ToString(), "", "");
+                throw;
             }
             tiempo.Stop();
             await LogMD.AgregarMsg(String.Format("Procesando resultados terminada: {0}", Utils.Utils.calcularTiempoTranscurrido(tiempo)), "", "");
@@ -1104,10 +1104,10 @@ return Array.from(filas,fila => {
                 barraProgreso.actualizarEstado(i, "Descargando: " + comprobantes[i].folioFiscal);
 
                 // Cancellation is checked once per comprobante, after the progress bar already
-                // shows it.
+                // shows it; it ends the loop so the download tab is still closed.
                 if (cancellationToken.IsCancellationRequested)
                 {
-                    return;
+                    break;
                 }
 
                 if (File.Exists(pathXml))
@@ -1192,8 +1192,8 @@ return Array.from(filas,fila => {
 
         /// <summary>
         /// Sends the browser's downloads to the folder returned by Datos.CrearDirectorio and opens
-        /// the URL. It returns once there are no partial .crdownload files left, so a file that
-        /// exists afterwards is complete.
+        /// the URL. It returns once there are no partial .crdownload files left, or after
+        /// tiempoEspera, so a file that exists afterwards is complete.
         /// </summary>
         private async Task DescargarArchivo(String url, IPage paginaDescarga, String pathCarpeta, String fileName)
         {
@@ -1228,9 +1228,10 @@ return Array.from(filas,fila => {
 
             await paginaDescarga.WaitForNetworkIdleAsync();
 
-            // Polls every 50 ms, with no timeout, while any .crdownload file is present in the
-            // download folder or its subfolders.
-            while (File.Exists(pathCarpeta + Datos.separador + fileName + ".crdownload") || Directory.GetFiles(downloadPath, "*.crdownload", SearchOption.AllDirectories).Length > 0)
+            // Polls every 50 ms, for at most tiempoEspera, while any .crdownload file is present
+            // in the download folder or its subfolders.
+            Stopwatch espera = Stopwatch.StartNew();
+            while ((File.Exists(pathCarpeta + Datos.separador + fileName + ".crdownload") || Directory.GetFiles(downloadPath, "*.crdownload", SearchOption.AllDirectories).Length > 0) && espera.ElapsedMilliseconds < Properties.Settings.Default.tiempoEspera)
             {
                 await Task.Delay(50);
             }
