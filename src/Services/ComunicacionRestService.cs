@@ -31,7 +31,7 @@ namespace ModuloDescargas.Services
         /// <summary>
         /// The Https setting only chooses between https and http when the URL is built.
         /// </summary>
-        private readonly bool esDocker = Properties.Settings.Default.Https;
+        private readonly bool usarHttps = Properties.Settings.Default.Https;
         private readonly string host = Properties.Settings.Default.Host;
         private readonly string puerto = Properties.Settings.Default.Puerto;
 
@@ -51,11 +51,11 @@ namespace ModuloDescargas.Services
         {
             try
             {
-                var url = new Uri(string.Format(resUrl, esDocker ? "https" : "http", host, puerto, "test"));
+                var url = new Uri(string.Format(resUrl, usarHttps ? "https" : "http", host, puerto, "test"));
                 HttpClient client = new HttpClient();
                 // The callback is assigned on the process-wide ServicePointManager on every call,
                 // so it affects every HTTPS connection in the process, not just this client.
-                ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(AceptarTodosLosCertificados);
+                ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(ValidarCertificado);
                 var respuesta = await client.GetAsync(url);
                 if (!respuesta.IsSuccessStatusCode)
                 {
@@ -65,7 +65,7 @@ namespace ModuloDescargas.Services
             catch(Exception ex)
             {
                 string errmsg = "Verificación del servidor: ";
-                await LogMD.AgregarMsg(errmsg, ex.StackTrace,GetType().Name); ;
+                await LogMD.AgregarMsg(errmsg, ex.StackTrace,GetType().Name);
                 throw new ExcepcionComunicacion(errmsg + ex.Message, ex);
             }
         }
@@ -80,11 +80,11 @@ namespace ModuloDescargas.Services
         {
             try
             {
-                var url = new Uri(string.Format(resUrl, esDocker ? "https" : "http", this.host, this.puerto, "mdlistarempresas"));
+                var url = new Uri(string.Format(resUrl, usarHttps ? "https" : "http", this.host, this.puerto, "mdlistarempresas"));
                 MdListarEmpresasResDto respuesta;
                 HttpClient client = new HttpClient();
                 client.Timeout = TimeSpan.FromMinutes(TIEMPO_ESPERA);
-                ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(AceptarTodosLosCertificados);
+                ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(ValidarCertificado);
                 var response = await client.GetAsync(url);
                 if (response.IsSuccessStatusCode)
                 {
@@ -108,7 +108,7 @@ namespace ModuloDescargas.Services
             catch (Exception ex)
             {
                 string errmsg = "Ocurrió un problema al obtener el listado de empresas: ";
-                await LogMD.AgregarMsg(errmsg +ex.Message, ex.StackTrace, GetType().Name);  ;
+                await LogMD.AgregarMsg(errmsg +ex.Message, ex.StackTrace, GetType().Name);
                 throw new ExcepcionComunicacion(errmsg + ex.Message, ex);
             }
         }
@@ -121,7 +121,7 @@ namespace ModuloDescargas.Services
         {
             try
             {
-                var url = new Uri(string.Format(resUrl, this.esDocker ? "https" : "http", this.host,this.puerto, "mdlogin"));
+                var url = new Uri(string.Format(resUrl, this.usarHttps ? "https" : "http", this.host,this.puerto, "mdlogin"));
                 MdloginDto login = new MdloginDto(usuario, pass);
                 var content = JsonConvert.SerializeObject(login, Formatting.Indented);
                 var buffer = Encoding.UTF8.GetBytes(content);
@@ -130,7 +130,7 @@ namespace ModuloDescargas.Services
                 MdLoginResDto respuesta;
                 HttpClient client = new HttpClient();
                 client.Timeout = TimeSpan.FromMinutes(TIEMPO_ESPERA);
-                ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(AceptarTodosLosCertificados);
+                ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(ValidarCertificado);
                 var response = await client.PostAsync(url, byteContent);
                 if (response.IsSuccessStatusCode)
                 {
@@ -166,7 +166,7 @@ namespace ModuloDescargas.Services
         {
             try
             {
-                var url = new Uri(string.Format(resUrl, this.esDocker ? "https" : "http", this.host, this.puerto, "mdverifica"));
+                var url = new Uri(string.Format(resUrl, this.usarHttps ? "https" : "http", this.host, this.puerto, "mdverifica"));
                 var content = JsonConvert.SerializeObject(datos, Formatting.Indented);
                 var buffer = Encoding.UTF8.GetBytes(content);
                 var byteContent = new ByteArrayContent(buffer);
@@ -174,7 +174,7 @@ namespace ModuloDescargas.Services
                 MdVerificaResDto respuesta;
                 HttpClient client = new HttpClient();
                 client.Timeout = TimeSpan.FromMinutes(TIEMPO_ESPERA);
-                ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(AceptarTodosLosCertificados);
+                ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(ValidarCertificado);
                 var response = await client.PostAsync(url, byteContent);
                 if (response.IsSuccessStatusCode)
                 {
@@ -212,7 +212,7 @@ namespace ModuloDescargas.Services
         {
             try
             {
-                var url = new Uri(string.Format(resUrl, this.esDocker ? "https" : "http", this.host, this.puerto, "mdcarga"));
+                var url = new Uri(string.Format(resUrl, this.usarHttps ? "https" : "http", this.host, this.puerto, "mdcarga"));
                 var content = JsonConvert.SerializeObject(datos, Formatting.Indented);
                 var buffer = Encoding.UTF8.GetBytes(content);
                 var byteContent = new ByteArrayContent(buffer);
@@ -220,7 +220,7 @@ namespace ModuloDescargas.Services
                 MdCargaResDto respuesta;
                 HttpClient client = new HttpClient();
                 client.Timeout = TimeSpan.FromMinutes(TIEMPO_ESPERA);
-                ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(AceptarTodosLosCertificados);
+                ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(ValidarCertificado);
                 var response = await client.PostAsync(url, byteContent);
                 if (response.IsSuccessStatusCode)
                 {
@@ -258,7 +258,7 @@ namespace ModuloDescargas.Services
         {
             try
             {
-                var url = new Uri(string.Format(resUrl, this.esDocker ? "https" : "http", this.host, this.puerto, "mdactualiza"));
+                var url = new Uri(string.Format(resUrl, this.usarHttps ? "https" : "http", this.host, this.puerto, "mdactualiza"));
                 var content = JsonConvert.SerializeObject(datos, Formatting.Indented);
                 var buffer = Encoding.UTF8.GetBytes(content);
                 var byteContent = new ByteArrayContent(buffer);
@@ -266,7 +266,7 @@ namespace ModuloDescargas.Services
                 MdActualizaResDto respuesta;
                 HttpClient client = new HttpClient();
                 client.Timeout = TimeSpan.FromMinutes(TIEMPO_ESPERA);
-                ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(AceptarTodosLosCertificados);
+                ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(ValidarCertificado);
                 var response = await client.PostAsync(url, byteContent);
                 if (response.IsSuccessStatusCode)
                 {
@@ -297,10 +297,10 @@ namespace ModuloDescargas.Services
        
 
         /// <summary>
-        /// Returns true only when the TLS check reported no errors. A certificate with any policy
-        /// error is rejected even though the name suggests otherwise.
+        /// Returns true only when the TLS check reported no errors, so a certificate with any
+        /// policy error is rejected.
         /// </summary>
-        private Boolean AceptarTodosLosCertificados(object sender, X509Certificate certification, X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
+        private Boolean ValidarCertificado(object sender, X509Certificate certification, X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
         {
             return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
         }
@@ -314,7 +314,7 @@ namespace ModuloDescargas.Services
         {
             try
             {
-                var url = new Uri(string.Format(resUrl, this.esDocker ? "https" : "http", this.host, this.puerto, "mdverificaempresa"));
+                var url = new Uri(string.Format(resUrl, this.usarHttps ? "https" : "http", this.host, this.puerto, "mdverificaempresa"));
                 var content = JsonConvert.SerializeObject(datos, Formatting.Indented);
                 // The serialized request is written to the log in full, so whatever
                 // MdVerificaEmpresaDto carries ends up in the log.
@@ -325,7 +325,7 @@ namespace ModuloDescargas.Services
                 MdVerificaEmpresaResDto respuesta;
                 HttpClient client = new HttpClient();
                 client.Timeout = TimeSpan.FromMinutes(TIEMPO_ESPERA);
-                ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(AceptarTodosLosCertificados);
+                ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(ValidarCertificado);
                 var response = await client.PostAsync(url, byteContent);
                 if (response.IsSuccessStatusCode)
                 {

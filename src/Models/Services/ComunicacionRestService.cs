@@ -32,7 +32,7 @@ namespace ModuloDescargas.Models.Services
         /// <summary>
         /// When true every request uses https, otherwise http.
         /// </summary>
-        private readonly bool esDocker = Properties.Settings.Default.Https;
+        private readonly bool usarHttps = Properties.Settings.Default.Https;
         private readonly string host = Properties.Settings.Default.Host;
         private readonly string puerto = Properties.Settings.Default.Puerto;
         /// <summary>
@@ -57,7 +57,7 @@ namespace ModuloDescargas.Models.Services
             try
             {
                 // Endpoint "test"; only the status code is checked and the body is ignored.
-                Uri res = new Uri(string.Format(resUrl, (this.esDocker) ? "https" : "http", this.host, this.puerto, "test"));
+                Uri res = new Uri(string.Format(resUrl, (this.usarHttps) ? "https" : "http", this.host, this.puerto, "test"));
                 HttpClient req = new HttpClient();
                 // ServerCertificateValidationCallback is process-wide in .NET Framework, so
                 // setting it here affects every HTTPS connection in the application, not only this
@@ -92,7 +92,7 @@ namespace ModuloDescargas.Models.Services
         {
             try
             {
-                Uri res = new Uri(string.Format(resUrl, (this.esDocker) ? "https" : "http", this.host, this.puerto, "mdlistarempresas"));
+                Uri res = new Uri(string.Format(resUrl, (this.usarHttps) ? "https" : "http", this.host, this.puerto, "mdlistarempresas"));
                 HttpClient req = new HttpClient();
                 req.Timeout = TimeSpan.FromMinutes(TIEMPO_ESPERA);
                 ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(ValidarCertificado);
@@ -128,7 +128,7 @@ namespace ModuloDescargas.Models.Services
         {
             try
             {
-                Uri res = new Uri(string.Format(resUrl, (this.esDocker) ? "https" : "http", this.host, this.puerto, "mdlogin"));
+                Uri res = new Uri(string.Format(resUrl, (this.usarHttps) ? "https" : "http", this.host, this.puerto, "mdlogin"));
                 // The credentials travel in the JSON body, so over http they are sent unencrypted.
                 string json = JsonConvert.SerializeObject(new MdloginDto(usuario, pass), Formatting.Indented);
                 ByteArrayContent contenidoJson = new ByteArrayContent(Encoding.UTF8.GetBytes(json));
@@ -165,7 +165,7 @@ namespace ModuloDescargas.Models.Services
         {
             try
             {
-                Uri res = new Uri(string.Format(resUrl, (this.esDocker) ? "https" : "http", this.host, this.puerto, "mdverifica"));
+                Uri res = new Uri(string.Format(resUrl, (this.usarHttps) ? "https" : "http", this.host, this.puerto, "mdverifica"));
                 string json = JsonConvert.SerializeObject(datos, Formatting.Indented);
                 ByteArrayContent contenidoJson = new ByteArrayContent(Encoding.UTF8.GetBytes(json));
                 contenidoJson.Headers.ContentType = new MediaTypeHeaderValue(DATA_JSON);
@@ -205,7 +205,7 @@ namespace ModuloDescargas.Models.Services
         {
             try
             {
-                Uri res = new Uri(string.Format(resUrl, (this.esDocker) ? "https" : "http", this.host, this.puerto, "mdcarga"));
+                Uri res = new Uri(string.Format(resUrl, (this.usarHttps) ? "https" : "http", this.host, this.puerto, "mdcarga"));
                 // Byte arrays for xml and pdf are serialized by JSON.Net as base64 strings, so the
                 // body is larger than the files.
                 string json = JsonConvert.SerializeObject(datos, Formatting.Indented);
@@ -245,7 +245,7 @@ namespace ModuloDescargas.Models.Services
         {
             try
             {
-                Uri res = new Uri(string.Format(resUrl, (this.esDocker) ? "https" : "http", this.host, this.puerto, "mdactualiza"));
+                Uri res = new Uri(string.Format(resUrl, (this.usarHttps) ? "https" : "http", this.host, this.puerto, "mdactualiza"));
                 string json = JsonConvert.SerializeObject(datos, Formatting.Indented);
                 ByteArrayContent contenidoJson = new ByteArrayContent(Encoding.UTF8.GetBytes(json));
                 contenidoJson.Headers.ContentType = new MediaTypeHeaderValue(DATA_JSON);
@@ -292,7 +292,7 @@ namespace ModuloDescargas.Models.Services
             string mensaje;
             try
             {
-                Uri url = new Uri(string.Format(resUrl, (this.esDocker) ? "https" : "http", this.host, this.puerto, "mdverificaempresa"));
+                Uri url = new Uri(string.Format(resUrl, (this.usarHttps) ? "https" : "http", this.host, this.puerto, "mdverificaempresa"));
                 mensaje = JsonConvert.SerializeObject(datos, Formatting.Indented);
                 await LogMD.AgregarMsg("Solicitud de verificacion empresa", "", this.GetType().Name);
                 ByteArrayContent contenidoJson = new ByteArrayContent(Encoding.UTF8.GetBytes(mensaje));
