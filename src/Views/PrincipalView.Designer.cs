@@ -19,11 +19,11 @@ namespace ModuloDescargas.Views
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(PrincipalView));
             this.menu = new System.Windows.Forms.MenuStrip();
-            this.archiToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.archivoToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.actualizarListaDeEmpresasToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-            this.salirToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.configurarServidorToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.parametrosToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-            this.salirToolStripMenuItem1 = new System.Windows.Forms.ToolStripMenuItem();
+            this.salirToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.utileriasToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.importaciónMasivaToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.crearAccesoDirectoADDToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -58,7 +58,7 @@ namespace ModuloDescargas.Views
             // 
             this.menu.BackColor = System.Drawing.Color.WhiteSmoke;
             this.menu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.archiToolStripMenuItem,
+            this.archivoToolStripMenuItem,
             this.utileriasToolStripMenuItem,
             this.ayudaToolStripMenuItem});
             this.menu.Location = new System.Drawing.Point(0, 0);
@@ -68,16 +68,16 @@ namespace ModuloDescargas.Views
             this.menu.TabIndex = 0;
             this.menu.Text = "menuStrip1";
             // 
-            // archiToolStripMenuItem
+            // archivoToolStripMenuItem
             // 
-            this.archiToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.archivoToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.actualizarListaDeEmpresasToolStripMenuItem,
-            this.salirToolStripMenuItem,
+            this.configurarServidorToolStripMenuItem,
             this.parametrosToolStripMenuItem,
-            this.salirToolStripMenuItem1});
-            this.archiToolStripMenuItem.Name = "archiToolStripMenuItem";
-            this.archiToolStripMenuItem.Size = new System.Drawing.Size(60, 20);
-            this.archiToolStripMenuItem.Text = "Archivo";
+            this.salirToolStripMenuItem});
+            this.archivoToolStripMenuItem.Name = "archivoToolStripMenuItem";
+            this.archivoToolStripMenuItem.Size = new System.Drawing.Size(60, 20);
+            this.archivoToolStripMenuItem.Text = "Archivo";
             // 
             // actualizarListaDeEmpresasToolStripMenuItem
             // 
@@ -88,14 +88,14 @@ namespace ModuloDescargas.Views
             this.actualizarListaDeEmpresasToolStripMenuItem.Text = "Actualizar lista de empresas";
             this.actualizarListaDeEmpresasToolStripMenuItem.Click += new System.EventHandler(this.actualizarListaDeEmpresasToolStripMenuItem_Click);
             // 
-            // salirToolStripMenuItem
+            // configurarServidorToolStripMenuItem
             // 
-            this.salirToolStripMenuItem.Image = global::ModuloDescargas.Properties.Resources.imgServer16;
-            this.salirToolStripMenuItem.Name = "salirToolStripMenuItem";
-            this.salirToolStripMenuItem.ShortcutKeys = System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.S;
-            this.salirToolStripMenuItem.Size = new System.Drawing.Size(238, 22);
-            this.salirToolStripMenuItem.Text = "Configurar servidor";
-            this.salirToolStripMenuItem.Click += new System.EventHandler(this.salirToolStripMenuItem_Click);
+            this.configurarServidorToolStripMenuItem.Image = global::ModuloDescargas.Properties.Resources.imgServer16;
+            this.configurarServidorToolStripMenuItem.Name = "configurarServidorToolStripMenuItem";
+            this.configurarServidorToolStripMenuItem.ShortcutKeys = System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.S;
+            this.configurarServidorToolStripMenuItem.Size = new System.Drawing.Size(238, 22);
+            this.configurarServidorToolStripMenuItem.Text = "Configurar servidor";
+            this.configurarServidorToolStripMenuItem.Click += new System.EventHandler(this.configurarServidorToolStripMenuItem_Click);
             // 
             // parametrosToolStripMenuItem
             // 
@@ -106,14 +106,14 @@ namespace ModuloDescargas.Views
             this.parametrosToolStripMenuItem.Text = "Parametros";
             this.parametrosToolStripMenuItem.Click += new System.EventHandler(this.parametrosToolStripMenuItem_Click);
             // 
-            // salirToolStripMenuItem1
+            // salirToolStripMenuItem
             // 
-            this.salirToolStripMenuItem1.Image = global::ModuloDescargas.Properties.Resources.imgSalir16;
-            this.salirToolStripMenuItem1.Name = "salirToolStripMenuItem1";
-            this.salirToolStripMenuItem1.ShortcutKeys = System.Windows.Forms.Keys.Alt | System.Windows.Forms.Keys.F4;
-            this.salirToolStripMenuItem1.Size = new System.Drawing.Size(238, 22);
-            this.salirToolStripMenuItem1.Text = "Salir";
-            this.salirToolStripMenuItem1.Click += new System.EventHandler(this.salirToolStripMenuItem1_Click);
+            this.salirToolStripMenuItem.Image = global::ModuloDescargas.Properties.Resources.imgSalir16;
+            this.salirToolStripMenuItem.Name = "salirToolStripMenuItem";
+            this.salirToolStripMenuItem.ShortcutKeys = System.Windows.Forms.Keys.Alt | System.Windows.Forms.Keys.F4;
+            this.salirToolStripMenuItem.Size = new System.Drawing.Size(238, 22);
+            this.salirToolStripMenuItem.Text = "Salir";
+            this.salirToolStripMenuItem.Click += new System.EventHandler(this.salirToolStripMenuItem_Click);
             // 
             // utileriasToolStripMenuItem
             // 
@@ -132,7 +132,7 @@ namespace ModuloDescargas.Views
             this.importaciónMasivaToolStripMenuItem.ShortcutKeys = System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.I;
             this.importaciónMasivaToolStripMenuItem.Size = new System.Drawing.Size(216, 22);
             this.importaciónMasivaToolStripMenuItem.Text = "Importación masiva";
-            this.importaciónMasivaToolStripMenuItem.Click += new System.EventHandler(this.importaciónMasivaToolStripMenuItem_Click_1);
+            this.importaciónMasivaToolStripMenuItem.Click += new System.EventHandler(this.importaciónMasivaToolStripMenuItem_Click);
             // 
             // crearAccesoDirectoADDToolStripMenuItem
             // 
@@ -361,9 +361,9 @@ namespace ModuloDescargas.Views
         #endregion
 
         private System.Windows.Forms.MenuStrip menu;
-        private System.Windows.Forms.ToolStripMenuItem archiToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem archivoToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem configurarServidorToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem salirToolStripMenuItem;
-        private System.Windows.Forms.ToolStripMenuItem salirToolStripMenuItem1;
         private System.Windows.Forms.ToolStripMenuItem ayudaToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem acercaDeToolStripMenuItem;
         private System.Windows.Forms.Label label3;

@@ -140,7 +140,7 @@ namespace ModuloDescargas.Views
             }
         }
 
-        private async void importaciónMasivaToolStripMenuItem_Click_1(object sender, EventArgs e)
+        private async void importaciónMasivaToolStripMenuItem_Click(object sender, EventArgs e)
         {
             try
             {
@@ -152,8 +152,8 @@ namespace ModuloDescargas.Views
                     // The main window is hidden while the child dialog runs modally; the finally
                     // block shows it again whether the dialog opened, was refused or failed.
                     base.Hide();
-                    var UC055view = new ImportacionMasivaView(this.empresaSelected);
-                    UC055view.ShowDialog();
+                    var importacionView = new ImportacionMasivaView(this.empresaSelected);
+                    importacionView.ShowDialog();
                 }
                 else
                     MessageBox.Show("Empresa desactualizada, ingrese a Documentos Digitales para actualizarla.", "Aviso", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -179,8 +179,8 @@ namespace ModuloDescargas.Views
                 if (await this.controller.VerificarEmpresa(this.empresaSelected.id))
                 {
                     base.Hide();
-                    var UC055view = new CaptchaView(this.empresaSelected);
-                    UC055view.ShowDialog();
+                    var captchaView = new CaptchaView(this.empresaSelected);
+                    captchaView.ShowDialog();
                 }
                 else
                     MessageBox.Show("Empresa desactualizada, ingrese a Documentos Digitales para actualizarla.", "Aviso", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -255,7 +255,7 @@ namespace ModuloDescargas.Views
 
         #endregion Metodos
 
-        private void salirToolStripMenuItem1_Click(object sender, EventArgs e)
+        private void salirToolStripMenuItem_Click(object sender, EventArgs e)
         {
             this.Close();
         }
@@ -290,7 +290,7 @@ namespace ModuloDescargas.Views
             }
         }
 
-        private async void salirToolStripMenuItem_Click(object sender, EventArgs e)
+        private async void configurarServidorToolStripMenuItem_Click(object sender, EventArgs e)
         {
             try
             {
