@@ -47,16 +47,16 @@ namespace ModuloDescargas.Views
                 await controller.IniciarNavegador();
                 await CargarCaptcha();
             }
-            catch (ExcepcionSat s)
+            catch (ExcepcionSat ex)
             {
-                MessageBox.Show(s.Message, "Problema con el SAT", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(ex.Message, "Problema con el SAT", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 Close();
             }
-            catch (Exception n)
+            catch (Exception ex)
             {
                 var msgerr = "Problema inesperado al iniciar el navegador";
-                await LogMD.AgregarMsg(msgerr, n.StackTrace, GetType().Name);
-                MessageBox.Show($"{msgerr}\n{n.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                await LogMD.AgregarMsg(msgerr, ex.StackTrace, GetType().Name);
+                MessageBox.Show($"{msgerr}\n{ex.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
                 Close();
             }
             finally
@@ -80,15 +80,15 @@ namespace ModuloDescargas.Views
                 Cargando();
                 await CargarCaptcha();
             }
-            catch (ExcepcionSat s)
+            catch (ExcepcionSat ex)
             {
-                MessageBox.Show(s.Message, "Problema con el SAT", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(ex.Message, "Problema con el SAT", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
-            catch (Exception n)
+            catch (Exception ex)
             {
                 var msgerr = "Problema inesperado al cargar el captcha";
-                await LogMD.AgregarMsg(msgerr, n.StackTrace, GetType().Name);
-                MessageBox.Show($"{msgerr}\n{n.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                await LogMD.AgregarMsg(msgerr, ex.StackTrace, GetType().Name);
+                MessageBox.Show($"{msgerr}\n{ex.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
             }
             finally
             {
@@ -107,20 +107,20 @@ namespace ModuloDescargas.Views
                 new DescargaSatView(controller.ServiceSat, empresa).ShowDialog();
                 Close();
             }
-            catch (ExcepcionEsperada x)
+            catch (ExcepcionEsperada ex)
             {
-                MessageBox.Show(x.Message, "Aviso", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                MessageBox.Show(ex.Message, "Aviso", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 btnrecargar_Click(sender, e);
             }
-            catch (ExcepcionSat s)
+            catch (ExcepcionSat ex)
             {
-                MessageBox.Show(s.Message, "Problema con el SAT", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(ex.Message, "Problema con el SAT", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
-            catch (Exception n)
+            catch (Exception ex)
             {
                 var msgerr = "Problema inesperado al iniciar sesión en el SAT";
-                await LogMD.AgregarMsg(msgerr, n.StackTrace, GetType().Name);
-                MessageBox.Show($"{msgerr}\n{n.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                await LogMD.AgregarMsg(msgerr, ex.StackTrace, GetType().Name);
+                MessageBox.Show($"{msgerr}\n{ex.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
             }
             finally
             {

@@ -205,23 +205,23 @@ namespace ModuloDescargas.Views
                 Cargando();
                 await operacion();
             }
-            catch (ExcepcionEsperada x)
+            catch (ExcepcionEsperada ex)
             {
-                MessageBox.Show(x.Message, "Aviso", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                MessageBox.Show(ex.Message, "Aviso", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
-            catch (ExcepcionSat s)
+            catch (ExcepcionSat ex)
             {
-                MessageBox.Show(s.Message, "Problema con el SAT", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(ex.Message, "Problema con el SAT", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
-            catch (ExcepcionComunicacion k)
+            catch (ExcepcionComunicacion ex)
             {
-                MessageBox.Show(k.Resumen, "Problema de comunicación", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(ex.Resumen, "Problema de comunicación", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
-            catch (Exception n)
+            catch (Exception ex)
             {
                 var msgerr = "Problema inesperado al " + accion;
-                await LogMD.AgregarMsg(msgerr, n.StackTrace, GetType().Name);
-                MessageBox.Show($"{msgerr}\n{n.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                await LogMD.AgregarMsg(msgerr, ex.StackTrace, GetType().Name);
+                MessageBox.Show($"{msgerr}\n{ex.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
             }
             finally
             {

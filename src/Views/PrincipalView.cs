@@ -44,19 +44,19 @@ namespace ModuloDescargas.Views
                 // window.
                 await this.actualizarListaDeEmpresas();
             }
-            catch (ExcepcionEsperada x)
+            catch (ExcepcionEsperada ex)
             {
-                MessageBox.Show(x.Message, "Aviso", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                MessageBox.Show(ex.Message, "Aviso", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
-            catch (ExcepcionComunicacion k)
+            catch (ExcepcionComunicacion ex)
             {
-                MessageBox.Show(k.Resumen, "Problema de comunicación", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(ex.Resumen, "Problema de comunicación", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
-            catch (Exception n)
+            catch (Exception ex)
             {
                 var msgerr = "Problema inesperado al cargar el panel pricipal";
-                await LogMD.AgregarMsg(msgerr, n.StackTrace, this.GetType().Name);
-                MessageBox.Show($"{msgerr}\n{n.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                await LogMD.AgregarMsg(msgerr, ex.StackTrace, this.GetType().Name);
+                MessageBox.Show($"{msgerr}\n{ex.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
                 // Skip the exit confirmation because the window cannot work without the company
                 // list.
                 this.preguntarSalir = false;
@@ -98,11 +98,11 @@ namespace ModuloDescargas.Views
                     this.LlenarListadoEmpresas(grupo.empresas);
                 }
             }
-            catch (Exception n)
+            catch (Exception ex)
             {
                 var msgerr = "Problema inesperado al seleccionar un grupo";
-                await LogMD.AgregarMsg(msgerr, n.StackTrace, this.GetType().Name);
-                MessageBox.Show($"{msgerr}\n{n.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                await LogMD.AgregarMsg(msgerr, ex.StackTrace, this.GetType().Name);
+                MessageBox.Show($"{msgerr}\n{ex.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
             }
         }
 
@@ -132,11 +132,11 @@ namespace ModuloDescargas.Views
                         this.panelaviso.Visible = true;
                 }
             }
-            catch (Exception n)
+            catch (Exception ex)
             {
                 var msgerr = "Problema inesperado al seleccionar una empresa";
-                await LogMD.AgregarMsg(msgerr, n.StackTrace, this.GetType().Name);
-                MessageBox.Show($"{msgerr}\n{n.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                await LogMD.AgregarMsg(msgerr, ex.StackTrace, this.GetType().Name);
+                MessageBox.Show($"{msgerr}\n{ex.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
             }
         }
 
@@ -158,11 +158,11 @@ namespace ModuloDescargas.Views
                 else
                     MessageBox.Show("Empresa desactualizada, ingrese a Documentos Digitales para actualizarla.", "Aviso", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
-            catch (Exception n)
+            catch (Exception ex)
             {
                 var msgerr = "Problema inesperado iniciar el panel de importación masiva";
-                await LogMD.AgregarMsg(msgerr, n.StackTrace, this.GetType().Name);
-                MessageBox.Show($"{msgerr}\n{n.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                await LogMD.AgregarMsg(msgerr, ex.StackTrace, this.GetType().Name);
+                MessageBox.Show($"{msgerr}\n{ex.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
             }
             finally
             {
@@ -185,11 +185,11 @@ namespace ModuloDescargas.Views
                 else
                     MessageBox.Show("Empresa desactualizada, ingrese a Documentos Digitales para actualizarla.", "Aviso", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
-            catch (Exception n)
+            catch (Exception ex)
             {
                 var msgerr = "Problema inesperado iniciar el panel de login SAT";
-                await LogMD.AgregarMsg(msgerr, n.StackTrace, this.GetType().Name);
-                MessageBox.Show($"{msgerr}\n{n.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                await LogMD.AgregarMsg(msgerr, ex.StackTrace, this.GetType().Name);
+                MessageBox.Show($"{msgerr}\n{ex.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
             }
             finally
             {
@@ -267,11 +267,11 @@ namespace ModuloDescargas.Views
                 this.controller.CrearAccesoDirecto();
                 MessageBox.Show(this, "Se ha creado un Acceso a Documentos Digitales Web en su Escritorio, por favor utilice un explorador web diferente a Internet Explorer.", "Acceso directo");
             }
-            catch (Exception n)
+            catch (Exception ex)
             {
                 var msgerr = "Problema inesperado al crear el acceso directo a DD";
-                await LogMD.AgregarMsg(msgerr, n.StackTrace, this.GetType().Name);
-                MessageBox.Show($"{msgerr}\n{n.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                await LogMD.AgregarMsg(msgerr, ex.StackTrace, this.GetType().Name);
+                MessageBox.Show($"{msgerr}\n{ex.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
             }
         }
 
@@ -282,11 +282,11 @@ namespace ModuloDescargas.Views
                 var parametrosview = new ParametrosView();
                 parametrosview.ShowDialog();
             }
-            catch (Exception n)
+            catch (Exception ex)
             {
                 var msgerr = "Problema inesperado al intentar abirir el panel de parámetros";
-                await LogMD.AgregarMsg(msgerr, n.StackTrace, this.GetType().Name);
-                MessageBox.Show($"{msgerr}\n{n.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                await LogMD.AgregarMsg(msgerr, ex.StackTrace, this.GetType().Name);
+                MessageBox.Show($"{msgerr}\n{ex.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
             }
         }
 
@@ -306,11 +306,11 @@ namespace ModuloDescargas.Views
                     cpsview.ShowDialog();
                 }
             }
-            catch (Exception n)
+            catch (Exception ex)
             {
                 var msgerr = "Problema inesperado iniciar el panel de configuración de servidor";
-                await LogMD.AgregarMsg(msgerr, n.StackTrace, this.GetType().Name);
-                MessageBox.Show($"{msgerr}\n{n.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                await LogMD.AgregarMsg(msgerr, ex.StackTrace, this.GetType().Name);
+                MessageBox.Show($"{msgerr}\n{ex.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
             }
         }
 
@@ -347,19 +347,19 @@ namespace ModuloDescargas.Views
                 await actualizarListaDeEmpresas();
                 MessageBox.Show("Lista de empresas actualizada.", "Módulo de Descargas", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
-            catch (ExcepcionEsperada x)
+            catch (ExcepcionEsperada ex)
             {
-                MessageBox.Show(x.Message, "Aviso", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                MessageBox.Show(ex.Message, "Aviso", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
-            catch (ExcepcionComunicacion k)
+            catch (ExcepcionComunicacion ex)
             {
-                MessageBox.Show(k.Resumen, "Problema de comunicación", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(ex.Resumen, "Problema de comunicación", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
-            catch (Exception n)
+            catch (Exception ex)
             {
                 var msgerr = "Problema al actualizar el listado de empresas";
-                await LogMD.AgregarMsg(msgerr, n.StackTrace, this.GetType().Name);
-                MessageBox.Show($"{msgerr}\n{n.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                await LogMD.AgregarMsg(msgerr, ex.StackTrace, this.GetType().Name);
+                MessageBox.Show($"{msgerr}\n{ex.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
             finally
             {

@@ -45,15 +45,15 @@ namespace ModuloDescargas.Views.Configuracion
                 MessageBox.Show("Servidor verificado y guardado correctamente.", "Configuración del servidor", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 Close();
             }
-            catch (ExcepcionComunicacion k)
+            catch (ExcepcionComunicacion ex)
             {
-                MessageBox.Show(k.Resumen, "Problema de comunicación", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(ex.Resumen, "Problema de comunicación", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
-            catch (Exception n)
+            catch (Exception ex)
             {
                 var msgerr = "Problema inesperado al configurar el servidor";
-                await LogMD.AgregarMsg(msgerr, n.StackTrace, GetType().Name);
-                MessageBox.Show($"{msgerr}\n{n.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                await LogMD.AgregarMsg(msgerr, ex.StackTrace, GetType().Name);
+                MessageBox.Show($"{msgerr}\n{ex.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
             }
             finally
             {

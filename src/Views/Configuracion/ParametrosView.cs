@@ -62,11 +62,11 @@ namespace ModuloDescargas.Views.Configuracion
                 MessageBox.Show("Parámetros guardados.", "Parámetros", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 Close();
             }
-            catch (Exception n)
+            catch (Exception ex)
             {
                 var msgerr = "Problema inesperado al guardar los parámetros";
-                await LogMD.AgregarMsg(msgerr, n.StackTrace, GetType().Name);
-                MessageBox.Show($"{msgerr}\n{n.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                await LogMD.AgregarMsg(msgerr, ex.StackTrace, GetType().Name);
+                MessageBox.Show($"{msgerr}\n{ex.Message}", "Problema inesperado", MessageBoxButtons.OK, MessageBoxIcon.Stop);
             }
         }
 
