@@ -251,8 +251,7 @@ namespace ModuloDescargas.Controllers
 
             barraProgreso.Reiniciar();
             barraProgreso.actualizarEstado("Datos obtenidos");
-            Settings settings = Settings.Default;
-            if (settings.VerificarAuto)
+            if (Settings.Default.VerificarAuto)
             {
                 await Sincronizar(resultadoBusqueda.comprobantes, barraProgreso);
             }
@@ -268,8 +267,7 @@ namespace ModuloDescargas.Controllers
             barraProgreso.Reiniciar();
             barraProgreso.actualizarEstado("Datos obtenidos");
 
-            Settings settings = Settings.Default;
-            if (settings.VerificarAuto)
+            if (Settings.Default.VerificarAuto)
             {
                 await Sincronizar(resultadoBusqueda.comprobantes, barraProgreso);
             }
@@ -284,8 +282,7 @@ namespace ModuloDescargas.Controllers
             ResultadoBusqueda resultadoBusqueda = await serviceSat.ObtenerComprobantesRecibidosxFecha(parametros);
             barraProgreso.Reiniciar();
             barraProgreso.actualizarEstado("Datos obtenidos");
-            Settings settings = Settings.Default;
-            if (settings.VerificarAuto)
+            if (Settings.Default.VerificarAuto)
             {
                 await Sincronizar(resultadoBusqueda.comprobantes, barraProgreso);
             }
@@ -300,8 +297,7 @@ namespace ModuloDescargas.Controllers
             ResultadoBusqueda resultadoBusqueda = await serviceSat.ObtenerComprobantesRecibidosxFolio(folio);
             barraProgreso.Reiniciar();
             barraProgreso.actualizarEstado("Datos obtenidos");
-            Settings settings = Settings.Default;
-            if (settings.VerificarAuto)
+            if (Settings.Default.VerificarAuto)
             {
                 await Sincronizar(resultadoBusqueda.comprobantes, barraProgreso);
             }

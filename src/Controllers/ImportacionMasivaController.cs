@@ -38,7 +38,6 @@ namespace ModuloDescargas.Controllers
             {
                 throw;
             }
-            return new List<string>();
         }
 
         public async Task<Resumen> ImportarArchivosAsync(List<String> pathArchivos, String pathCarpeta, CancellationToken cancellationToken)

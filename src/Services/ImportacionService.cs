@@ -185,7 +185,6 @@ namespace ModuloDescargas.Services
         /// </summary>
         async Task<MdCargaResDto> EnviarSolicitudCarga(MdCargaDto info)
         {
-            List<MdCompCargaResDto> procesados = new List<MdCompCargaResDto>();
             MdCargaResDto respuesta = new MdCargaResDto();
 
             try
@@ -194,9 +193,8 @@ namespace ModuloDescargas.Services
             }
             catch (Exception e)
             {
-                respuesta = new MdCargaResDto();
                 //Creo una lista con las respuestas que seran de error para todos
-                procesados = new List<MdCompCargaResDto>();
+                respuesta = new MdCargaResDto();
                 Console.WriteLine(e.Message);
                 foreach (var item in info.nuevos)
                 {
@@ -214,7 +212,6 @@ namespace ModuloDescargas.Services
         /// </summary>
         async Task<MdActualizaResDto> EnviarSolicitudActualizar(MdActualizaDto info)
         {
-            List<MdCompUpdateResDto> procesados = new List<MdCompUpdateResDto>();
             MdActualizaResDto respuesta = new MdActualizaResDto();
 
             try
@@ -229,7 +226,6 @@ namespace ModuloDescargas.Services
             {
                 Console.WriteLine(e.Message);
                 respuesta = new MdActualizaResDto();
-                procesados = new List<MdCompUpdateResDto>();
                 foreach (var item in info.comprobantes)
                 {
                     //Creo una respuesta de Error, con la info de la excepcion
@@ -246,7 +242,6 @@ namespace ModuloDescargas.Services
         /// </summary>
         async Task<MdVerificaResDto> EnviarSolicitudVerificar(MdVerificaDto info)
         {
-            List<MdEstatusDto> procesados = new List<MdEstatusDto>();
             MdVerificaResDto respuesta = new MdVerificaResDto();
             try
             {
@@ -260,7 +255,6 @@ namespace ModuloDescargas.Services
             {
                 Console.WriteLine(e.Message);
                 respuesta = new MdVerificaResDto();
-                procesados = new List<MdEstatusDto>();
                 foreach (var item in info.uuids)
                 {
                     //Creo una respuesta de Error, con la info de la excepcion

@@ -695,7 +695,7 @@ return Array.from(filas,fila => {
                     string sVigente = infoSat[12 + numEspaciosIgnorados];
                     // Matching is case- and whitespace-insensitive; any other text, including
                     // cancelled states, yields false.
-                    comp.vigente = sVigente.Trim().ToLower().Equals("vigente") ? true : false;
+                    comp.vigente = sVigente.Trim().ToLower().Equals("vigente");
                     comp.estatusProcesoCancelacion = infoSat[13 + numEspaciosIgnorados];
                     string fechaSolicitudCancelacion = infoSat[14 + numEspaciosIgnorados];
                     if (!string.IsNullOrEmpty(fechaSolicitudCancelacion))

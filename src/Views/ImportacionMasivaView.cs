@@ -92,10 +92,10 @@ namespace ModuloDescargas.Views
         {
             try
             {
-                System.Array carpetas = (string[])e.Data.GetData(DataFormats.FileDrop, false);
+                string[] carpetas = (string[])e.Data.GetData(DataFormats.FileDrop, false);
                 // Only the first dropped item is used.
-                await RevisarContenidoRuta(((string[])carpetas)[0]);
-                txtrutacomprobantes.Text = ((string[])carpetas)[0];
+                await RevisarContenidoRuta(carpetas[0]);
+                txtrutacomprobantes.Text = carpetas[0];
             }
             catch (Exception ex)
             {
@@ -118,7 +118,6 @@ namespace ModuloDescargas.Views
             {
                 // A fresh source per import, since a cancelled source cannot be reused.
                 cancellationTokenSource = new CancellationTokenSource();
-                Progress<InfoProgreso> progreso = new Progress<InfoProgreso>(ProgresoImportacion);
                 Cargando();
                 Resumen resumen = await controlImporatacion.ImportarArchivosAsync(listaArchivos, txtrutacomprobantes.Text, cancellationTokenSource.Token);
                 MessageBox.Show(resumen.ObtenerMsgResumenCompleto(), "Resumen de importación", MessageBoxButtons.OK, MessageBoxIcon.Information);

@@ -793,7 +793,7 @@ return Array.from(filas,fila => {
                     String comprobanteVigente = infoSat[12 + numEspaciosIgnorados];
                     // Only the text "vigente" counts as vigente, ignoring case and surrounding
                     // spaces. Anything else is false.
-                    comp.vigente = comprobanteVigente.Trim().ToLower().Equals("vigente") ? true : false;
+                    comp.vigente = comprobanteVigente.Trim().ToLower().Equals("vigente");
                     comp.estatusProcesoCancelacion = infoSat[13 + numEspaciosIgnorados];
 
                     String fechaSolicitudCancelacion = infoSat[14 + numEspaciosIgnorados];
