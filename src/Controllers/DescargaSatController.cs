@@ -113,9 +113,9 @@ namespace ModuloDescargas.Controllers
 
             foreach (Comprobante comprobante in comprobantes.FindAll(x => x.descargado.Equals(false)))
             {
-                MdCompCargaResDto i = new MdCompCargaResDto(comprobante.folioFiscal, false, comprobante.nuevo, comprobante.msg);
-                resImport.Add(i);
-                await resumen.procesarResultadoCarga(i);
+                MdCompCargaResDto resultado = new MdCompCargaResDto(comprobante.folioFiscal, false, comprobante.nuevo, comprobante.msg);
+                resImport.Add(resultado);
+                await resumen.procesarResultadoCarga(resultado);
             }
 
             await LogMD.AgregarMsg("Procesando respuestas de importación", "", "");
@@ -149,7 +149,7 @@ namespace ModuloDescargas.Controllers
             }
             await LogMD.AgregarMsg("Termina procesado de respuestas importación", "", "");
 
-            Datos.EliminarCarperta(pathDescarga);
+            Datos.EliminarCarpeta(pathDescarga);
         }
 
         private async Task Actualizar(List<Comprobante> comprobantes, BarraProgreso barraProgreso, Resumen resumen, CancellationToken cancellationToken = default)

@@ -24,7 +24,7 @@ namespace ModuloDescargas.Controllers
             this.empresa = empresa;
         }
 
-        public async Task<List<String>> ObtnerPathArchivos(String path)
+        public async Task<List<String>> ObtenerPathArchivos(String path)
         {
             try
             {

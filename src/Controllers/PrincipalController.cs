@@ -21,11 +21,11 @@ namespace ModuloDescargas.Controllers
         {
             List<Grupo> listaGrupos = new List<Grupo>();
 
-            MdListarEmpresasResDto g = await service.ListarEmpresas();
+            MdListarEmpresasResDto respuesta = await service.ListarEmpresas();
 
-            if (g.empresas.Any())
+            if (respuesta.empresas.Any())
             {
-                foreach (MdEmpresaResDto item in g.empresas)
+                foreach (MdEmpresaResDto item in respuesta.empresas)
                 {
                     Grupo grupo = new Grupo(item.nombreGrupo);
                     Empresa empresa = new Empresa(item.idEmpresa, item.nombreEmpresa, item.rfc, item.actualizado);

@@ -290,35 +290,35 @@ namespace ModuloDescargas.Services
 
         public async Task<string> ObtenerCaptcha()
         {
-            string rutaCaptacha = "";
+            string rutaCaptcha = "";
             try
             {
                 barraProgreso.Reiniciar();
                 barraProgreso.actualizarEstado("Obteniendo captcha...");
                 // The file name includes the current tick count, so each captcha gets its own
                 // file.
-                rutaCaptacha = Datos.pathTemp + Datos.separador + "captcha" + DateTime.Now.Ticks.ToString() + ".jpg";
-                string selectorCapctha = "label[id=divCaptcha]";
+                rutaCaptcha = Datos.pathTemp + Datos.separador + "captcha" + DateTime.Now.Ticks.ToString() + ".jpg";
+                string selectorCaptcha = "label[id=divCaptcha]";
                 string selectorImg = "img";
-                var divCaptcha = await pagina.QuerySelectorAsync(selectorCapctha);
+                var divCaptcha = await pagina.QuerySelectorAsync(selectorCaptcha);
                 // If the captcha label is not on the page, divCaptcha is null and the call fails
                 // into the generic catch below.
                 var img = await divCaptcha.QuerySelectorAsync(selectorImg);
-                await img.ScreenshotAsync(rutaCaptacha, new ElementScreenshotOptions { Type = ScreenshotType.Jpeg, Quality = 100, OptimizeForSpeed = true });
+                await img.ScreenshotAsync(rutaCaptcha, new ElementScreenshotOptions { Type = ScreenshotType.Jpeg, Quality = 100, OptimizeForSpeed = true });
                 barraProgreso.actualizarEstado("Listo!");
-                return rutaCaptacha;
+                return rutaCaptcha;
             }
             catch (TimeoutException te)
             {
-                rutaCaptacha = "Se ha excedido el tiempo de espera de la página del SAT";
-                await LogMD.AgregarMsg(rutaCaptacha, te.ToString(), GetType().Name);
-                throw new ExcepcionSat(rutaCaptacha, te);
+                rutaCaptcha = "Se ha excedido el tiempo de espera de la página del SAT";
+                await LogMD.AgregarMsg(rutaCaptcha, te.ToString(), GetType().Name);
+                throw new ExcepcionSat(rutaCaptcha, te);
             }
             catch (Exception e)
             {
-                rutaCaptacha = "Ocurrió un problema al obtener el captcha";
-                await LogMD.AgregarMsg(rutaCaptacha, e.StackTrace, GetType().Name);
-                throw new ExcepcionSat(rutaCaptacha, e);
+                rutaCaptcha = "Ocurrió un problema al obtener el captcha";
+                await LogMD.AgregarMsg(rutaCaptcha, e.StackTrace, GetType().Name);
+                throw new ExcepcionSat(rutaCaptcha, e);
             }
         }
 
@@ -667,11 +667,11 @@ return Array.from(filas,fila => {
                         // to the portal root. If the portal changes that wrapper, the replacements
                         // leave the text unchanged and the concatenated URL is not a download
                         // link.
-                        string xmlURl = infoSat[0];
-                        xmlURl = xmlURl.Replace("return AccionCfdi('", "");
-                        xmlURl = xmlURl.Replace("','Recuperacion');", "");
-                        xmlURl = urlsat + xmlURl;
-                        comp.xmlUrl = xmlURl;
+                        string xmlUrl = infoSat[0];
+                        xmlUrl = xmlUrl.Replace("return AccionCfdi('", "");
+                        xmlUrl = xmlUrl.Replace("','Recuperacion');", "");
+                        xmlUrl = urlsat + xmlUrl;
+                        comp.xmlUrl = xmlUrl;
                     }
                     else
                     {

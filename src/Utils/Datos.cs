@@ -122,7 +122,7 @@ namespace ModuloDescargas.Utils
         /// </summary>
         /// <param name="path">Ruta de la carpeta a eliminar</param>
         /// <returns>Retorna true si se eliminó</returns>
-        public static bool EliminarCarperta(string path)
+        public static bool EliminarCarpeta(string path)
         {
 
             try

@@ -75,7 +75,7 @@ namespace ModuloDescargas.Utils
 
 
 
-        public static string ObtenerNombreMetodo2()
+        public static string ObtenerNombreMetodoActual()
         {
             return new StackTrace().GetFrame(1).GetMethod().Name;
         }

@@ -18,7 +18,7 @@ namespace ModuloDescargas.Views
     /// </summary>
     public class ImportacionMasivaView : Form
     {
-        private ImportacionMasivaController controlImporatacion;
+        private ImportacionMasivaController controlImportacion;
         private CancellationTokenSource cancellationTokenSource;
         private readonly Empresa empresa;
         private List<string> listaArchivos;
@@ -46,7 +46,7 @@ namespace ModuloDescargas.Views
             // Its callbacks to ProgresoImportacion therefore run on the UI thread and can touch
             // controls directly.
             BarraProgreso barra = new BarraProgreso(new Progress<InfoProgreso>(ProgresoImportacion));
-            controlImporatacion = new ImportacionMasivaController(empresa, barra);
+            controlImportacion = new ImportacionMasivaController(empresa, barra);
         }
 
         private void ImportacionMasivaView_Load(object sender, EventArgs e)
@@ -119,7 +119,7 @@ namespace ModuloDescargas.Views
                 // A fresh source per import, since a cancelled source cannot be reused.
                 cancellationTokenSource = new CancellationTokenSource();
                 Cargando();
-                Resumen resumen = await controlImporatacion.ImportarArchivosAsync(listaArchivos, txtrutacomprobantes.Text, cancellationTokenSource.Token);
+                Resumen resumen = await controlImportacion.ImportarArchivosAsync(listaArchivos, txtrutacomprobantes.Text, cancellationTokenSource.Token);
                 MessageBox.Show(resumen.ObtenerMsgResumenCompleto(), "Resumen de importación", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 if (Properties.Settings.Default.AbrirResumen)
                 {
@@ -200,7 +200,7 @@ namespace ModuloDescargas.Views
             // Import stays disabled while listing. It is re-enabled only when at least one file is
             // found, so an empty folder leaves it off and shows "Archivos encontrados: 0".
             btnImportar.Enabled = false;
-            listaArchivos = await controlImporatacion.ObtnerPathArchivos(path);
+            listaArchivos = await controlImportacion.ObtenerPathArchivos(path);
             if (listaArchivos.Any())
             {
                 btnImportar.Enabled = true;

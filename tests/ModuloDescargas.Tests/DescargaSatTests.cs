@@ -98,7 +98,7 @@ namespace ModuloDescargas.Tests
             File.WriteAllText(Path.Combine(carpeta, "a.xml"), ServidorFixture.Cfdi(existente));
             File.WriteAllText(Path.Combine(carpeta, "b.xml"), ServidorFixture.Cfdi(cancelado));
             var importacion = new ImportacionMasivaController(empresa, new BarraProgreso(new Progress<InfoProgreso>()));
-            await importacion.ImportarArchivosAsync(await importacion.ObtnerPathArchivos(carpeta), carpeta, CancellationToken.None);
+            await importacion.ImportarArchivosAsync(await importacion.ObtenerPathArchivos(carpeta), carpeta, CancellationToken.None);
         }
 
         [Fact]

@@ -34,7 +34,7 @@ namespace ModuloDescargas.Tests
             File.WriteAllText(Path.Combine(carpeta, "a.xml"), "");
             File.WriteAllText(Path.Combine(carpeta, "a.pdf"), "");
             File.WriteAllText(Path.Combine(carpeta, "sub", "b.xml"), "");
-            var archivos = await new ImportacionMasivaController(empresa, barra).ObtnerPathArchivos(carpeta);
+            var archivos = await new ImportacionMasivaController(empresa, barra).ObtenerPathArchivos(carpeta);
             Assert.Equal(new[] { "a.xml", "b.xml" }, archivos.Select(Path.GetFileName).OrderBy(x => x));
         }
 
@@ -52,7 +52,7 @@ namespace ModuloDescargas.Tests
             File.WriteAllText(Path.Combine(carpeta, "roto.xml"), "<cfdi:Comprobante");
             var controller = new ImportacionMasivaController(empresa, barra);
 
-            Resumen resumen = await controller.ImportarArchivosAsync(await controller.ObtnerPathArchivos(carpeta), carpeta, CancellationToken.None);
+            Resumen resumen = await controller.ImportarArchivosAsync(await controller.ObtenerPathArchivos(carpeta), carpeta, CancellationToken.None);
 
             Assert.Equal(5, resumen.procesados);
             Assert.Equal(3, resumen.nuevos);
@@ -74,7 +74,7 @@ namespace ModuloDescargas.Tests
             File.WriteAllText(Path.Combine(carpeta, "ROTO.XML"), "<cfdi:Comprobante");
             var controller = new ImportacionMasivaController(empresa, barra);
 
-            Resumen resumen = await controller.ImportarArchivosAsync(await controller.ObtnerPathArchivos(carpeta), carpeta, CancellationToken.None);
+            Resumen resumen = await controller.ImportarArchivosAsync(await controller.ObtenerPathArchivos(carpeta), carpeta, CancellationToken.None);
 
             Assert.Equal(1, resumen.nuevos);
             Assert.Null(fixture.servidor.pdfs[uuid]);
@@ -87,7 +87,7 @@ namespace ModuloDescargas.Tests
             string carpeta = ServidorFixture.CarpetaTemporal();
             File.WriteAllText(Path.Combine(carpeta, "uno.xml"), ServidorFixture.Cfdi(Guid.NewGuid().ToString()));
             var controller = new ImportacionMasivaController(empresa, barra);
-            Resumen resumen = await controller.ImportarArchivosAsync(await controller.ObtnerPathArchivos(carpeta), carpeta, new CancellationToken(true));
+            Resumen resumen = await controller.ImportarArchivosAsync(await controller.ObtenerPathArchivos(carpeta), carpeta, new CancellationToken(true));
             Assert.True(resumen.operacionDetenida);
             Assert.Equal(0, resumen.procesados);
         }

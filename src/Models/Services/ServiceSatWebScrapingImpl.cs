@@ -363,17 +363,17 @@ namespace ModuloDescargas.Models.Services
                 barraProgreso.Reiniciar();
                 barraProgreso.actualizarEstado("Obteniendo captcha...");
                 
-                String rutaCaptacha = Utils.Datos.pathTemp + Utils.Datos.separador + "captcha" + DateTime.Now.Ticks + ".jpg";
+                String rutaCaptcha = Utils.Datos.pathTemp + Utils.Datos.separador + "captcha" + DateTime.Now.Ticks + ".jpg";
                 IElementHandle contenedorImagenCaptcha = await pagina.QuerySelectorAsync("label[id=divCaptcha]");
                 IElementHandle imagenCaptcha = await contenedorImagenCaptcha.QuerySelectorAsync("img");
-                await imagenCaptcha.ScreenshotAsync(rutaCaptacha, new ElementScreenshotOptions { 
+                await imagenCaptcha.ScreenshotAsync(rutaCaptcha, new ElementScreenshotOptions { 
                     Type = ScreenshotType.Jpeg,
                     Quality =  100,
                     OptimizeForSpeed = true
                 });
                 
                 barraProgreso.actualizarEstado("Listo!");
-                return rutaCaptacha;
+                return rutaCaptcha;
             }
             catch (TimeoutException ex)
             {
