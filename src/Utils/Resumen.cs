@@ -33,8 +33,8 @@ namespace ModuloDescargas.Utils
         {
             this.huellaTiempo = false;
 
-            // Date and time parts are not zero-padded, so 1:02:03 and 10:20:03 both yield
-            // "1023"-style runs that can share a name within a day.
+            // Date and time parts are not zero-padded, so 1:23:00 and 12:03:00 both yield "1230"
+            // and can share a name within a day.
             string pathFile = "Resumen de importación " + nombreEmpresa + " " + DateTime.Now.Day + "-" + DateTime.Now.Month + "-" + DateTime.Now.Year + " " + DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second + ".txt";
             this.pathResumen = Datos.pathResumenes + Datos.separador + pathFile;
 

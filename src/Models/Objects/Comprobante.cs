@@ -86,9 +86,8 @@ namespace ModuloDescargas.Models.Objects
         }
 
         /// <summary>
-        /// Equality compares every field except fechaSolicitudCancelacion... no, it includes that
-        /// date; it leaves out conError, verificado and msg. Two rows that differ only in those
-        /// three count as equal.
+        /// Equality compares every field except conError, verificado and msg. Two rows that differ
+        /// only in those three count as equal.
         /// </summary>
         public override bool Equals(object obj)
         {

@@ -634,9 +634,9 @@ namespace ModuloDescargas.Models.Services
 
                 // The status list ddlVigente is waited for after the estado is chosen. If it never
                 // appears, WaitForSelectorAsync throws once the page timeout runs out.
-                IElementHandle contenedoEstadoComprobante = await pagina.WaitForSelectorAsync("select[id=ddlVigente]");
+                IElementHandle contenedorEstadoComprobante = await pagina.WaitForSelectorAsync("select[id=ddlVigente]");
 
-                if(!String.IsNullOrEmpty(filtroAvanzado.EstatusCancelacion) && contenedoEstadoComprobante != null)
+                if(!String.IsNullOrEmpty(filtroAvanzado.EstatusCancelacion) && contenedorEstadoComprobante != null)
                 {
                     await pagina.SelectAsync("select[id=ddlVigente]", filtroAvanzado.EstatusCancelacion); 
                 }
@@ -690,7 +690,7 @@ namespace ModuloDescargas.Models.Services
                 // the onclick text of the row's download button, or an empty string when the row
                 // has none. The cell texts follow from element 1. When the table is missing it
                 // returns an empty list.
-                String rcomprobantes =
+                String jscriptExtraerTable =
                 @"(async () => {
 const tabla = document.getElementById('ctl00_MainContent_tblResult');
 if (!tabla){ return [];}
@@ -709,7 +709,7 @@ return Array.from(filas,fila => {
 })()";
                 // If the script fails, the error is logged and raised, so the search fails
                 // instead of looking like one with no comprobantes.
-                listaComprobantesSAT = await pagina.EvaluateExpressionAsync<List<String[]>>(rcomprobantes);
+                listaComprobantesSAT = await pagina.EvaluateExpressionAsync<List<String[]>>(jscriptExtraerTable);
 
             }
             catch (Exception ex)
@@ -761,11 +761,11 @@ return Array.from(filas,fila => {
                     {
                         // Turns "return AccionCfdi('X','Recuperacion');" into urlsat + "X". Only
                         // these exact prefix and suffix strings are removed.
-                        String xmlurl = infoSat[0];
-                        xmlurl = xmlurl.Replace("return AccionCfdi('", "");
-                        xmlurl = xmlurl.Replace("','Recuperacion');", "");
-                        xmlurl = urlsat + xmlurl;
-                        comp.xmlUrl = xmlurl;
+                        String xmlUrl = infoSat[0];
+                        xmlUrl = xmlUrl.Replace("return AccionCfdi('", "");
+                        xmlUrl = xmlUrl.Replace("','Recuperacion');", "");
+                        xmlUrl = urlsat + xmlUrl;
+                        comp.xmlUrl = xmlUrl;
                     }else
                     {
                         await LogMD.AgregarMsg("El comprobante " + comp.folioFiscal + " no contiene URL de descarga XML", "", "");
